@@ -88,6 +88,7 @@ namespace ClassroomCompanion {
         [DllImport("user32.dll", EntryPoint="GetWindowLong")] static extern int GetWindowLong32(IntPtr h,int n);[DllImport("user32.dll", EntryPoint="SetWindowLong")] static extern int SetWindowLong32(IntPtr h,int n,int value);
         [DllImport("user32.dll", EntryPoint="GetForegroundWindow")] public static extern IntPtr GetForegroundWindow();
         [DllImport("user32.dll", EntryPoint="SetForegroundWindow")] public static extern bool SetForegroundWindow(IntPtr h);
+        public const int WM_HOTKEY=0x0312;
         /// <summary>
         /// Adds the no-activate extended style (index -20, bit 0x08000000), so clicking the window
         /// does not take focus from the foreground app.

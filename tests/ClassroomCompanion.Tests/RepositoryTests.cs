@@ -76,8 +76,8 @@ namespace ClassroomCompanion.Tests
             {
                 var repo = new Repository(dir.Path);
                 string unsafeZip = dir.File("unsafe.zip"), empty = dir.File("empty.zip");
-                using (var zip = ZipFile.Open(unsafeZip, ZipArchiveMode.Create)) { Entry(zip, "../x", "no"); Entry(zip, "state.json", Data.Json.Serialize(repo.State)); }
-                using (var zip = ZipFile.Open(empty, ZipArchiveMode.Create)) Entry(zip, "assets/a.txt", "a");
+                using (var zip = ZipFile.Open(unsafeZip, ZipArchiveMode.Create)) { TempFolder.Entry(zip, "../x", "no"); TempFolder.Entry(zip, "state.json", Data.Json.Serialize(repo.State)); }
+                using (var zip = ZipFile.Open(empty, ZipArchiveMode.Create)) TempFolder.Entry(zip, "assets/a.txt", "a");
                 Assert.ThrowsAny<Exception>(() => repo.Preview(unsafeZip));
                 Assert.ThrowsAny<Exception>(() => repo.Preview(empty));
             }
@@ -120,7 +120,5 @@ namespace ClassroomCompanion.Tests
             Assert.Equal("clip.mp4", state.Settings.TimerBackground);
             Assert.Equal("Builtin", state.Settings.TimerMusic);
         }
-
-        static void Entry(ZipArchive zip, string name, string text) { using (var w = new StreamWriter(zip.CreateEntry(name).Open())) w.Write(text); }
     }
 }

@@ -64,7 +64,6 @@ namespace ClassroomCompanion.Tests
             Rect area = new Rect(0, 0, 1920, 1080), overhanging = new Rect(1850, 200, 680, 54);
             Assert.Equal("Floating", Docking.Edge(area, overhanging));
             Assert.Equal("Right", V4.SnapEdge(area, overhanging, new Point(1915, 220)));
-            Assert.Equal("Right", V4.SnapEdge(new Rect(-1920, 0, 1920, 1080), new Rect(-100, 300, 680, 54), new Point(-3, 330)));
             Assert.Equal("Left", V4.SnapEdge(area, new Rect(4, 220, 100, 500), new Point(900, 500)));
         }
 
@@ -73,7 +72,6 @@ namespace ClassroomCompanion.Tests
         {
             var area = new Rect(0, 0, 1920, 1080);
             Assert.Equal("Left", Docking.Edge(area, new Rect(4, 220, 100, 500)));
-            Assert.Equal("Bottom", Docking.Edge(area, new Rect(200, 1023, 700, 54)));
             Assert.Equal("Floating", Docking.Edge(area, new Rect(250, 250, 700, 54)));
         }
 

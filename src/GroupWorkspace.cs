@@ -298,7 +298,7 @@ namespace ClassroomCompanion
                 var selected = list.SelectedItems.Cast<ListBoxItem>().Select(i => (string)i.Tag).ToList();
                 // The old rules are removed before the new ones are added. If adding fails, the
                 // backup is restored and the exception passes on without closing the dialog.
-                var backup = Data.Copy(c.PairRules);
+                var backup = c.PairRules.ToList();
                 if (editing != null) foreach (var edge in editing.Edges) c.PairRules.Remove(edge);
                 try { V2.AddPairRule(c, selected, together); app.Save(); }
                 catch { c.PairRules = backup; throw; }

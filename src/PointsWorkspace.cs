@@ -79,7 +79,7 @@ namespace ClassroomCompanion
             foreach (var group in c.Groups) scores["g" + group.Id].Text = Data.GroupScore(app.Repo.State, c, group).ToString();
             // Newest first, capped at 150.
             history.Children.Clear(); var events = app.Repo.State.Events.Where(e => e.ClassId == c.Id).Reverse().Take(150).ToList(); if (events.Count == 0) history.Children.Add(Ui.Text(T("NoHistory"), 13, Ui.Muted));
-            foreach (var e in events) history.Children.Add(Ui.Text(e.At.ToString("g") + "  " + (e.Reset ? T("ResetTotals") : e.Amount.ToString("+0;-0;0") + " " + e.Category + " · " + e.GroupName + " " + string.Join(", ", e.RecipientNames)) + (e.Undone ? " [" + T("Undone") + "]" : ""), 12, Ui.Muted));
+            foreach (var e in events) history.Children.Add(Ui.Text(e.At.ToLocalTime().ToString("g") + "  " + (e.Reset ? T("ResetTotals") : e.Amount.ToString("+0;-0;0") + " " + e.Category + " · " + e.GroupName + " " + string.Join(", ", e.RecipientNames)) + (e.Undone ? " [" + T("Undone") + "]" : ""), 12, Ui.Muted));
         }
         /// <summary>
         /// Every field is quoted with inner quotes doubled, and null becomes empty, so 5"A is

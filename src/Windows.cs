@@ -47,7 +47,7 @@ public class QuickWindow : Window {
 		// This takes the last 100 entries for the current class in list order, with the most
 		// recently added shown first.
 		foreach (var e in app.Repo.State.PickerHistory.Where(e => e.ClassId == app.Current.Id).Reverse().Take(100))
-			history.Children.Add(Ui.Text(e.At.ToString("g") + " · " + T(e.Group ? "Groups" : "Students") + " · " + e.Name + (e.Manual ? " · " + T("TeacherSelected") : ""), 12, Ui.Muted));
+			history.Children.Add(Ui.Text(e.At.ToLocalTime().ToString("g") + " · " + T(e.Group ? "Groups" : "Students") + " · " + e.Name + (e.Manual ? " · " + T("TeacherSelected") : ""), 12, Ui.Muted));
 		p.Children.Add(new Expander { Header = T("History"), Content = history });
 		// Clearing affects only the mode now selected, groups or students. An open picker is
 		// closed first.
@@ -177,11 +177,11 @@ public class ClassWorkspace : StackPanel {
 		var view = CollectionViewSource.GetDefaultView(rows);
 		var search = Ui.Input("");
 		search.ToolTip = T("SearchStudents");
-		// The match is a case-insensitive substring test in the current culture. An empty search
-		// matches every row.
-		search.TextChanged += (s, e) => view.Filter = o => ((RosterRow)o).Name.IndexOf(search.Text, StringComparison.CurrentCultureIgnoreCase) >= 0;
 		panel.Children.Add(search);
 		var grid = new DataGrid { ItemsSource = view, AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false, MinHeight = 300, MaxHeight = 530, RowHeight = 38, ColumnHeaderHeight = 36, GridLinesVisibility = DataGridGridLinesVisibility.Horizontal, HorizontalGridLinesBrush = new SolidColorBrush(Color.FromRgb(227, 234, 245)), AlternatingRowBackground = Ui.Surface, FontSize = 13, BorderThickness = new Thickness(0), Background = Brushes.White };
+		// The match is a case-insensitive substring test in the current culture. An empty search
+		// matches every row. Open edits are committed first, as the view refuses a filter during an edit.
+		search.TextChanged += (s, e) => { grid.CommitEdit(DataGridEditingUnit.Cell, true); grid.CommitEdit(DataGridEditingUnit.Row, true); view.Filter = o => ((RosterRow)o).Name.IndexOf(search.Text, StringComparison.CurrentCultureIgnoreCase) >= 0; };
 		grid.Columns.Add(new DataGridCheckBoxColumn { Header = T("PresentCount"), Binding = new Binding("Present") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged }, Width = 85 });
 		grid.Columns.Add(new DataGridTextColumn { Header = T("StudentName"), Binding = new Binding("Name") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus, ValidatesOnExceptions = true }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
 		panel.Children.Add(grid);
@@ -219,7 +219,7 @@ public class ClassWorkspace : StackPanel {
 		// The open cell and row edits are committed first so the last typed value reaches the
 		// rows. One invalid row aborts the save and leaves the lessons unchanged. Times are
 		// normalized, so "8:5" is stored as "08:05". The end must be later than the start.
-		panel.Children.Add(Ui.Row(Ui.Button(T("AddLesson"), () => { rows.Add(new ScheduleRow { Day = days[1], Start = "08:00", End = "09:00", Week = T("EveryWeek") }); grid.Items.Refresh(); }, false), Ui.Button(T("RemoveSelected"), () => { foreach (var r in grid.SelectedItems.Cast<ScheduleRow>().ToList()) rows.Remove(r); grid.Items.Refresh(); }, false), Ui.Button(T("SaveTimetable"), () => { grid.CommitEdit(DataGridEditingUnit.Cell, true); grid.CommitEdit(DataGridEditingUnit.Row, true); var valid = new List<Lesson>(); foreach (ScheduleRow r in rows) { int d = Array.IndexOf(days, r.Day); if (d < 0 || !TimeSpan.TryParse(r.Start, out TimeSpan s) || !TimeSpan.TryParse(r.End, out TimeSpan e) || s < TimeSpan.Zero || e > TimeSpan.FromDays(1) || e <= s) throw new Exception(T("ValidLessonTime")); valid.Add(new Lesson { Day = d, Start = s.ToString(@"hh\:mm"), End = e.ToString(@"hh\:mm"), Week = r.Week == T("EveryWeek") ? "Every" : r.Week }); } c.Lessons = valid; app.Save(); app.Toolbar.UpdateClass(); Ui.Notice(T("Saved")); }, true)));
+		panel.Children.Add(Ui.Row(Ui.Button(T("AddLesson"), () => { grid.CommitEdit(DataGridEditingUnit.Cell, true); grid.CommitEdit(DataGridEditingUnit.Row, true); rows.Add(new ScheduleRow { Day = days[1], Start = "08:00", End = "09:00", Week = T("EveryWeek") }); grid.Items.Refresh(); }, false), Ui.Button(T("RemoveSelected"), () => { grid.CommitEdit(DataGridEditingUnit.Cell, true); grid.CommitEdit(DataGridEditingUnit.Row, true); foreach (var r in grid.SelectedItems.Cast<ScheduleRow>().ToList()) rows.Remove(r); grid.Items.Refresh(); }, false), Ui.Button(T("SaveTimetable"), () => { grid.CommitEdit(DataGridEditingUnit.Cell, true); grid.CommitEdit(DataGridEditingUnit.Row, true); var valid = new List<Lesson>(); foreach (ScheduleRow r in rows) { int d = Array.IndexOf(days, r.Day); if (d < 0 || !TimeSpan.TryParse(r.Start, out TimeSpan s) || !TimeSpan.TryParse(r.End, out TimeSpan e) || s < TimeSpan.Zero || e > TimeSpan.FromDays(1) || e <= s) throw new Exception(T("ValidLessonTime")); valid.Add(new Lesson { Day = d, Start = s.ToString(@"hh\:mm"), End = e.ToString(@"hh\:mm"), Week = r.Week == T("EveryWeek") ? "Every" : r.Week }); } c.Lessons = valid; app.Save(); app.Toolbar.UpdateClass(); Ui.Notice(T("Saved")); }, true)));
 		return panel;
 	}
 }

@@ -41,7 +41,7 @@ namespace ClassroomCompanion
                 if (x.Id == y.Id) throw new Exception(T("DifferentStudents"));
                 // An identical rule, with the same order and relation, returns without saving.
                 if (Rules.Any(r => r.A == x.Id && r.B == y.Id && r.Together == (relation.SelectedIndex == 0))) return;
-                Rules.Add(new Rule { A = x.Id, B = y.Id, Together = relation.SelectedIndex == 0 });
+                V2.AddPairRule(classroom, new List<string> { x.Id, y.Id }, relation.SelectedIndex == 0);
                 app.Save(); Render();
             }));
             Children.Add(ruleList);

@@ -26,6 +26,7 @@ namespace ClassroomCompanion
         private List<Team> cleared;
         private string clearedActivity;
         private bool clearedDirty;
+        private Button undoClear;
         private String T(String s) { return app.T(s); }
 
         public GroupWorkspace(CompanionApp a)
@@ -373,9 +374,12 @@ namespace ClassroomCompanion
                 // Restoring the old activity id resumes the previous activity rather than starting
                 // a new one.
                 c.Groups = cleared; c.Placements = oldLocks; c.ActivityId = clearedActivity; c.GroupsDirty = clearedDirty; app.ChangedMembership(true, c); RenderCards();
+                Children.Remove(undoClear); undoClear = null;
             }, false);
-            // Index 1 places the button directly below the toolbar row.
-            Children.Insert(1, undo);
+            // Index 1 places the button directly below the toolbar row. The previous clear's button
+            // goes, so only this one is shown.
+            if (undoClear != null) Children.Remove(undoClear);
+            undoClear = undo; Children.Insert(1, undo);
         }
 
         private void Present()

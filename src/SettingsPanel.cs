@@ -83,7 +83,7 @@ public class SettingsPanel : TabControl {
   var categories=Ui.Input(string.Join("\n",app.Config.Categories),4);Field(p,"PointCategoriesLines",categories);
   // Categories are trimmed, blanks dropped and duplicates removed. At least one category and one
   // timer preset are required, and both checks run before anything is assigned.
-  p.Children.Add(Ui.Button(T("SaveSettings"),()=>{var cats=categories.Text.Split('\n').Select(c=>c.Trim()).Where(c=>c!="").Distinct().ToList();if(cats.Count==0)throw new Exception(T("CategoryRequired"));if(seconds.Count==0)throw new Exception(T("AddPreset"));app.Config.TimerPresets=seconds;app.Config.ToastEnabled=enabled.IsChecked==true;app.Config.ToastSound=sound.IsChecked==true;app.Config.AwardSound=soundKinds[award.SelectedIndex];app.Config.DeductionSound=soundKinds[deduct.SelectedIndex];app.Config.PointSoundVolume=volume.Value;app.Config.ToastSeconds=duration.SelectedIndex+1;app.Config.Categories=cats;app.Save();Ui.Notice(T("Saved"));},true));return p;
+  p.Children.Add(Ui.Button(T("SaveSettings"),()=>{var cats=categories.Text.Split('\n').Select(c=>c.Trim()).Where(c=>c!="").Distinct().ToList();if(cats.Count==0)throw new Exception(T("CategoryRequired"));if(seconds.Count==0)throw new Exception(T("AddPreset"));app.Config.TimerPresets=seconds.ToList();app.Config.ToastEnabled=enabled.IsChecked==true;app.Config.ToastSound=sound.IsChecked==true;app.Config.AwardSound=soundKinds[award.SelectedIndex];app.Config.DeductionSound=soundKinds[deduct.SelectedIndex];app.Config.PointSoundVolume=volume.Value;app.Config.ToastSeconds=duration.SelectedIndex+1;app.Config.Categories=cats;app.Save();Ui.Notice(T("Saved"));},true));return p;
  }
  UIElement Backup() {
   var p=Panel();p.Children.Add(Ui.Text(T("BackupHelp"),14,Ui.Muted));

@@ -51,13 +51,16 @@ public class SkillEditor:StackPanel{CompanionApp app;Classroom c;DataGrid grid;D
  /// saves while rows are rewritten, and a single SaveGrid follows.
  /// </summary>
  void Bulk(){if(bulkField.SelectedIndex<0)return;var rows=grid.SelectedCells.Select(cell=>((DataRowView)cell.Item).Row).Distinct().ToList();if(rows.Count==0)throw new Exception(T("SelectStudents"));refreshing=true;foreach(var r in rows)r[bulkField.SelectedIndex+1]=(string)(bulkValue.SelectedItem??"");refreshing=false;SaveGrid();}
- // Applies a tab-delimited Excel-style block starting
- // at studentRow/attributeColumn and validates every value before changing the table.
- public void PasteValues(int startRow,int startColumn,string text){var lines=text.Replace("\r","").TrimEnd('\n').Split('\n');var changes=new List<Tuple<int,int,string>>();for(int r=0;r<lines.Length;r++){var parts=lines[r].Split('\t');for(int c0=0;c0<parts.Length;c0++){int row=startRow+r,attr=startColumn+c0;if(row>=c.Students.Count||attr<0||attr>=c.Attributes.Count)throw new Exception(T("PasteOutsideGrid"));var def=c.Attributes[attr];string v=parts[c0].Trim();if(v!=""){double n;if(def.Kind=="Rating"?!V2.Number(v,out n)||n<def.Min||n>def.Max:!def.Categories.Contains(v))throw new Exception(T("InvalidSkillValue")+": "+def.Name+" = "+v);}changes.Add(Tuple.Create(row,attr,v));}}refreshing=true;foreach(var ch in changes)table.Rows[ch.Item1][ch.Item2+1]=ch.Item3;refreshing=false;SaveGrid();}
+ // Applies a tab-delimited Excel-style block starting at studentRow, a row in the grid's shown
+ // order, and attributeColumn, and validates every value and finds every row before changing the
+ // table, since a sorted grid can reorder as values change. Ratings are stored in invariant form,
+ // and a value off the cells' lists rebuilds the grid so it shows.
+ public void PasteValues(int startRow,int startColumn,string text){var lines=text.Replace("\r","").TrimEnd('\n').Split('\n');var changes=new List<Tuple<DataRow,int,string>>();for(int r=0;r<lines.Length;r++){var parts=lines[r].Split('\t');for(int c0=0;c0<parts.Length;c0++){int row=startRow+r,attr=startColumn+c0;if(row>=c.Students.Count||attr<0||attr>=c.Attributes.Count)throw new Exception(T("PasteOutsideGrid"));var def=c.Attributes[attr];string v=parts[c0].Trim();if(v!=""){double n;if(def.Kind=="Rating"?!V2.Number(v,out n)||n<def.Min||n>def.Max:!def.Categories.Contains(v))throw new Exception(T("InvalidSkillValue")+": "+def.Name+" = "+v);if(def.Kind=="Rating"&&V2.Number(v,out n))v=n.ToString(System.Globalization.CultureInfo.InvariantCulture);}changes.Add(Tuple.Create(((DataRowView)grid.Items[row]).Row,attr,v));}}var rebuild=changes.Any(ch=>ch.Item3!=""&&!Options(c.Attributes[ch.Item2]).Contains(ch.Item3));refreshing=true;foreach(var ch in changes)ch.Item1[ch.Item2+1]=ch.Item3;refreshing=false;SaveGrid();if(rebuild)BuildTable();}
  /// <summary>
- /// Display column 0 holds student names, so skill columns are offset by one.
+ /// Column 0 holds student names, so skill columns are offset by one. Columns are found by their
+ /// index, not their display position, which changes when a column is dragged.
  /// </summary>
- void Paste(){var cell=grid.CurrentCell;if(!cell.IsValid||cell.Column.DisplayIndex==0)throw new Exception(T("SelectSkillCell"));var drv=(DataRowView)cell.Item;PasteValues(table.Rows.IndexOf(drv.Row),cell.Column.DisplayIndex-1,Clipboard.GetText());}
+ void Paste(){var cell=grid.CurrentCell;if(!cell.IsValid||grid.Columns.IndexOf(cell.Column)==0)throw new Exception(T("SelectSkillCell"));var drv=(DataRowView)cell.Item;PasteValues(grid.Items.IndexOf(drv),grid.Columns.IndexOf(cell.Column)-1,Clipboard.GetText());}
  /// <summary>
  /// Deleting a skill also drops its stored values and any criteria on that field before saving.
  /// </summary>

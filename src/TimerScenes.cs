@@ -38,7 +38,7 @@ public class TimerOptions : StackPanel
   Children.Add(Ui.Text(T("EndAlarm"),18,null));
   alarm=Ui.Combo(new[]{T("SoftBell"),T("ChimeAlarm"),T("PulseAlarm"),T("None"),T("CustomAlarm")},Array.IndexOf(new[]{"Bell","Chime","Pulse","None","Custom"},p.TimerAlarm));
   alarmName=Ui.Text("",12,Ui.Muted);Children.Add(alarm);Children.Add(alarmName);
-  alarm.SelectionChanged+=(s,e)=>{p.TimerAlarm=new[]{"Bell","Chime","Pulse","None","Custom"}[alarm.SelectedIndex];Save();};
+  alarm.SelectionChanged+=(s,e)=>{p.TimerAlarm=new[]{"Bell","Chime","Pulse","None","Custom"}[alarm.SelectedIndex];RefreshNames();Save();};
   Children.Add(Ui.Row(Ui.Button(T("ChooseAlarm"),()=>{string file=Ui.Open("Audio|*.wav;*.mp3;*.wma;*.m4a");if(file==null)return;p.TimerCustomAlarm=app.CopyAsset(file);p.TimerAlarm="Custom";alarm.SelectedIndex=4;RefreshNames();Save();},false),
    Ui.Button(T("PreviewAlarm"),Preview,false)));
   Children.Add(Volume("AlarmVolume",p.TimerAlarmVolume,v=>p.TimerAlarmVolume=v));

@@ -194,7 +194,7 @@ namespace ClassroomCompanion
             test("Toolbar idle fading, menu hold and docking reveal restore full toolbar", () =>
             {
                 app.Toolbar.BeginAnimation(UIElement.OpacityProperty,null); Invoke(app.Toolbar,"Idle");
-                _=app.Toolbar.Opacity;
+                V31Checks.Wait(400); Assert(Math.Abs(app.Toolbar.Opacity-app.Config.IdleOpacity)<.01 || app.Toolbar.IsMouseOver || app.Toolbar.IsKeyboardFocusWithin,"Idle opacity: "+app.Toolbar.Opacity+", hover: "+app.Toolbar.IsMouseOver);
                 app.Toolbar.Hold(true); Assert(!(bool)Get(app.Toolbar,"tucked"),"Toolbar remained tucked after menu opened"); app.Toolbar.Hold(false);
                 app.Config.DockEdge="Left"; app.Config.AutoHide=true;
                 Invoke(app.Toolbar,"Tuck");

@@ -14,11 +14,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using WpfPoint = System.Windows.Point;
-using WpfSize = System.Windows.Size;
-using WpfRectangle = System.Windows.Shapes.Rectangle;
-using WpfImage = System.Windows.Controls.Image;
-using WFKeys = System.Windows.Forms.Keys;
 
 namespace ClassroomCompanion {
     public static class Ui {

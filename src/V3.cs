@@ -7,31 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Web.Script.Serialization;
 using System.Xml.Linq;
-using WpfColor = System.Windows.Media.Color;
-using WpfBrushes = System.Windows.Media.Brushes;
-using WpfFont = System.Windows.Media.FontFamily;
-using WinClipboard = System.Windows.Forms.Clipboard;
-using WinControl = System.Windows.Forms.Control;
-using WinKeys = System.Windows.Forms.Keys;
-using WfMessageBox = System.Windows.Forms.MessageBox;
-using WfMessageIcon = System.Windows.Forms.MessageBoxIcon;
-using WfMessageButton = System.Windows.Forms.MessageBoxButtons;
-using WfMessageResult = System.Windows.Forms.DialogResult;
-using WpfButton = System.Windows.Controls.Button;
-using WpfColorDialog = System.Windows.Forms.ColorDialog;
-using WpfFileAccess = System.IO.FileAccess;
-using WpfFileMode = System.IO.FileMode;
-using WpfFileShare = System.IO.FileShare;
-using WpfLayout = System.Windows.Controls.Panel;
-using WpfPath = System.IO.Path;
-using WpfDirectory = System.IO.Directory;
-using WpfFile = System.IO.File;
-using WpfOpenDialog = Microsoft.Win32.OpenFileDialog;
-using WpfSaveDialog = Microsoft.Win32.SaveFileDialog;
 
 namespace ClassroomCompanion {
     public static class V3 {
@@ -47,7 +25,7 @@ namespace ClassroomCompanion {
             // sends "song.MP3" to TimerMusic, and any other extension goes to TimerBackground.
             // TimerMedia itself is left as it was.
             if (!string.IsNullOrEmpty(s.Settings.TimerMedia)) {
-                string ext = WpfPath.GetExtension(s.Settings.TimerMedia).ToLowerInvariant();
+                string ext = Path.GetExtension(s.Settings.TimerMedia).ToLowerInvariant();
                 if (new[] { ".mp3", ".wav", ".wma", ".m4a" }.Contains(ext)) s.Settings.TimerMusic = s.Settings.TimerMedia;
                 else s.Settings.TimerBackground = s.Settings.TimerMedia;
             }
@@ -64,7 +42,7 @@ namespace ClassroomCompanion {
             if (double.IsNaN(p.DockPosition) || p.DockPosition < 0 || p.DockPosition > 1
                 || double.IsNaN(p.PickerVolume) || p.PickerVolume < 0 || p.PickerVolume > 1
                 || !new[] { "Applause", "Bell", "Chime", "System", "Custom" }.Contains(p.PickerAudio)
-                || p.PickerCustomAudio == null || WpfPath.GetFileName(p.PickerCustomAudio) != p.PickerCustomAudio) {
+                || p.PickerCustomAudio == null || Path.GetFileName(p.PickerCustomAudio) != p.PickerCustomAudio) {
                 throw new Exception("Invalid docking or picker sound settings.");
             }
             if (s.PickerRounds == null || s.PickerHistory == null || s.PickerRounds.Any(x => x.Value == null || x.Value.used == null)
@@ -77,7 +55,7 @@ namespace ClassroomCompanion {
             foreach (double volume in new[] { p.TimerMusicVolume, p.TimerVideoVolume, p.TimerAlarmVolume })
                 if (double.IsNaN(volume) || volume < 0 || volume > 1) throw new Exception("Invalid audio volume.");
             foreach (string media in new[] { p.TimerBackground, p.TimerMusic, p.TimerCustomAlarm })
-                if (media == null || WpfPath.GetFileName(media) != media) throw new Exception("Invalid media path.");
+                if (media == null || Path.GetFileName(media) != media) throw new Exception("Invalid media path.");
             foreach (Classroom c in s.Classes) if (c.PointBalances == null || c.GroupBalances == null) throw new Exception("Invalid score balances.");
         }
 
@@ -378,10 +356,10 @@ namespace ClassroomCompanion {
                 Window activity = new Window { Width = 300, Height = 200, Content = new TextBlock { Text = "Class" } }; app.ShowActivity(activity, false);
                 app.DismissStudentWindows();
                 Assert(!activity.IsVisible && !timer.IsVisible && !timer.Running && teacher.IsVisible, "Dismissal routing failed");
-                Assert(V2Checks.Descendants<WpfButton>((DependencyObject)app.Toolbar.Content).Any(b => (b.ToolTip as string) == app.T("HideStudentWindows")), "Toolbar button missing");
+                Assert(V2Checks.Descendants<Button>((DependencyObject)app.Toolbar.Content).Any(b => (b.ToolTip as string) == app.T("HideStudentWindows")), "Toolbar button missing");
                 QuickWindow qw = new QuickWindow(app, "Timer"); app.ShowTeacher(qw);
-                var start = V2Checks.Descendants<WpfButton>((DependencyObject)qw.Content).First(b => (b.Content as string) == app.T("StartPause"));
-                start.RaiseEvent(new RoutedEventArgs(WpfButton.ClickEvent));
+                var start = V2Checks.Descendants<Button>((DependencyObject)qw.Content).First(b => (b.Content as string) == app.T("StartPause"));
+                start.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                 Assert(timer.IsVisible && timer.Running, "Hidden timer did not resume visibly");
                 qw.Close(); activity.Close(); timer.Close(); teacher.Close();
             });

@@ -67,7 +67,7 @@ public static class Data
   if(!DateTime.TryParseExact(s.Settings.WeekAStart,"yyyy-MM-dd",CultureInfo.InvariantCulture,DateTimeStyles.None,out week))week=new DateTime(2026,10,12);
   // Floor plus the double modulo keep the parity correct for dates before the week-A start. Three
   // days earlier gives floor(-3/7) = -1, which is week B rather than a negative remainder.
-  int ext=(int)System.Math.Floor((now.Date-week.Date).TotalDays/7);var current=((ext%2+2)%2)==0?"A":"B";
+  int weeks=(int)Math.Floor((now.Date-week.Date).TotalDays/7);var current=((weeks%2+2)%2)==0?"A":"B";
   // Day numbers follow DayOfWeek, with Sunday as 0. Start is inclusive and End is exclusive, so
   // back-to-back lessons never both match.
   return s.Classes.Where(c=>c.Lessons.Any(l=>l.Day==(int)now.DayOfWeek && (l.Week=="Every"||l.Week==current) && now.TimeOfDay>=TimeSpan.Parse(l.Start) && now.TimeOfDay<TimeSpan.Parse(l.End))).ToList();

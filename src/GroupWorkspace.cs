@@ -27,7 +27,7 @@ namespace ClassroomCompanion
         private string clearedActivity;
         private bool clearedDirty;
         private Button undoClear;
-        private String T(String s) { return app.T(s); }
+        private string T(string s) { return app.T(s); }
 
         public GroupWorkspace(CompanionApp a)
         {
@@ -160,10 +160,10 @@ namespace ClassroomCompanion
                 if (group.Members.Count == 0) panel.Children.Add(Ui.Text(T("DropStudentsHere"), 13, Ui.Muted));
                 var border = Ui.Card(panel); border.Width = 280; border.Margin = new Thickness(0, 4, 12, 12); border.BorderBrush = PaletteBrush(group.Color);
                 border.AllowDrop = true;
-                border.Drop += delegate (Object s, DragEventArgs e)
+                border.Drop += delegate (object s, DragEventArgs e)
                 {
                     // "ClassroomStudent" must match the format that StudentChip puts on the drag.
-                    if (e.Data.GetDataPresent("ClassroomStudent")) { Ui.Guard(delegate { Move((String)e.Data.GetData("ClassroomStudent"), group.Id); }); e.Handled = true; }
+                    if (e.Data.GetDataPresent("ClassroomStudent")) { Ui.Guard(delegate { Move((string)e.Data.GetData("ClassroomStudent"), group.Id); }); e.Handled = true; }
                 };
                 cards.Children.Add(border);
             }
@@ -176,9 +176,9 @@ namespace ClassroomCompanion
                 foreach (var s in free) panel.Children.Add(StudentChip(s, null));
                 var border = Ui.Card(panel); border.Width = 280; border.Margin = new Thickness(0, 4, 12, 12);
                 border.AllowDrop = true;
-                border.Drop += delegate (Object s, DragEventArgs e)
+                border.Drop += delegate (object s, DragEventArgs e)
                 {
-                    if (e.Data.GetDataPresent("ClassroomStudent")) { Ui.Guard(delegate { Move((String)e.Data.GetData("ClassroomStudent"), ""); }); e.Handled = true; }
+                    if (e.Data.GetDataPresent("ClassroomStudent")) { Ui.Guard(delegate { Move((string)e.Data.GetData("ClassroomStudent"), ""); }); e.Handled = true; }
                 };
                 cards.Children.Add(border);
             }
@@ -219,10 +219,10 @@ namespace ClassroomCompanion
             Point origin = new Point();
             // The preview event records the press point even when a child button handles the
             // click.
-            chip.PreviewMouseLeftButtonDown += delegate (Object s, MouseButtonEventArgs e) { origin = e.GetPosition(chip); };
+            chip.PreviewMouseLeftButtonDown += delegate (object s, MouseButtonEventArgs e) { origin = e.GetPosition(chip); };
             // A drag starts only after the pointer moves more than 7 units, so plain clicks on the
             // chip's buttons still work.
-            chip.MouseMove += delegate (Object s, MouseEventArgs e) { if (e.LeftButton == MouseButtonState.Pressed && (e.GetPosition(chip) - origin).Length > 7) DragDrop.DoDragDrop(chip, new DataObject("ClassroomStudent", student.Id), DragDropEffects.Move); };
+            chip.MouseMove += delegate (object s, MouseEventArgs e) { if (e.LeftButton == MouseButtonState.Pressed && (e.GetPosition(chip) - origin).Length > 7) DragDrop.DoDragDrop(chip, new DataObject("ClassroomStudent", student.Id), DragDropEffects.Move); };
             return chip;
         }
 
@@ -239,7 +239,7 @@ namespace ClassroomCompanion
                 var pool = c.PairRules.Where(r => r.Together == together).ToList();
                 while (pool.Count > 0)
                 {
-                    var nodes = new HashSet<String> { pool[0].A, pool[0].B };
+                    var nodes = new HashSet<string> { pool[0].A, pool[0].B };
                     // This pass repeats until no new student is added, which makes nodes the whole
                     // connected set around the first rule.
                     do { growing = false; foreach (var r in pool.Where(r => nodes.Contains(r.A) || nodes.Contains(r.B))) { if (nodes.Add(r.A)) growing = true; if (nodes.Add(r.B)) growing = true; } } while (growing);
@@ -291,7 +291,7 @@ namespace ClassroomCompanion
             }
             // Filtering only collapses items. Hidden items keep their selection and still count
             // when a rule is added.
-            search.TextChanged += delegate { foreach (ListBoxItem item in list.Items) item.Visibility = ((String)item.Content).IndexOf(search.Text, StringComparison.CurrentCultureIgnoreCase) >= 0 ? Visibility.Visible : Visibility.Collapsed; };
+            search.TextChanged += delegate { foreach (ListBoxItem item in list.Items) item.Visibility = ((string)item.Content).IndexOf(search.Text, StringComparison.CurrentCultureIgnoreCase) >= 0 ? Visibility.Visible : Visibility.Collapsed; };
             var footer = new StackPanel();
             footer.Children.Add(Ui.Text(T("RuleSelectionHelp"), 12, Ui.Muted));
             Action<bool> add = delegate (bool together)
@@ -317,7 +317,7 @@ namespace ClassroomCompanion
                 Ui.Guard(delegate
                 {
                     if (c.Groups.Count == 0) throw new Exception(T("NoGroups"));
-                    var name = Ui.Prompt(T("PresetName"), "", ""); if (String.IsNullOrWhiteSpace(name)) return;
+                    var name = Ui.Prompt(T("PresetName"), "", ""); if (string.IsNullOrWhiteSpace(name)) return;
                     var existingPreset = c.Presets.FirstOrDefault(p => p.Name == name);
                     if (existingPreset != null && !Ui.Confirm(T("OverwritePreset"))) return;
                     if (existingPreset == null) { existingPreset = new GroupPreset { Name = name }; c.Presets.Add(existingPreset); }
@@ -335,7 +335,7 @@ namespace ClassroomCompanion
                 load.Click += delegate { Ui.Guard(delegate
                 {
                     if (c.GroupsDirty && !Ui.Confirm(T("ReplaceGroupsWarning"))) return;
-                    var validIds = new HashSet<String>(c.Students.Select(st => st.Id));
+                    var validIds = new HashSet<string>(c.Students.Select(st => st.Id));
                     // Members whose students no longer exist are counted for the notice, then
                     // dropped at the loop below.
                     var missing = preset.Groups.SelectMany(g => g.Members).Count(id => !validIds.Contains(id));
@@ -353,7 +353,7 @@ namespace ClassroomCompanion
                     c.Placements.Clear(); c.ActivityId = Guid.NewGuid().ToString(); c.GroupsDirty = false; app.ChangedMembership(true, c); RenderCards();
                 }); };
                 root.Items.Add(load);
-                var rename = new MenuItem { Header = T("Rename") }; rename.Click += delegate { Ui.Guard(delegate { var name = Ui.Prompt(T("PresetName"), preset.Name, ""); if (!String.IsNullOrWhiteSpace(name)) { preset.Name = name; app.Save(); } }); };
+                var rename = new MenuItem { Header = T("Rename") }; rename.Click += delegate { Ui.Guard(delegate { var name = Ui.Prompt(T("PresetName"), preset.Name, ""); if (!string.IsNullOrWhiteSpace(name)) { preset.Name = name; app.Save(); } }); };
                 root.Items.Add(rename);
                 var del = new MenuItem { Header = T("Delete") }; del.Click += delegate { Ui.Guard(delegate { if (Ui.Confirm(T("DeletePreset"))) { c.Presets.Remove(preset); app.Save(); } }); }; root.Items.Add(del);
                 m.Items.Add(root);

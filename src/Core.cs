@@ -119,9 +119,9 @@ public class Repository
     // Sizes are summed across all entries, and names that could climb out of the target folder are
     // rejected.
     long total=0;foreach(var e in z.Entries){total+=e.Length;if(total>1024L*1024*1024||e.FullName.Contains("..")||e.FullName.Contains(":")||e.FullName.StartsWith("/")||e.FullName.StartsWith("\\"))throw new Exception("Unsafe or oversized backup.");}
-    var e2=z.GetEntry("state.json");if(e2==null||e2.Length>50_000_000)throw new Exception("Missing or oversized state.json.");
+    var stateEntry=z.GetEntry("state.json");if(stateEntry==null||stateEntry.Length>50_000_000)throw new Exception("Missing or oversized state.json.");
     // Validated both before and after migration, so the migrated result must also pass.
-    using(var r=new StreamReader(e2.Open())){var s=Data.Json.Deserialize<State>(r.ReadToEnd());Data.Validate(s);V3.Migrate(s);Data.Validate(s);return s;}
+    using(var r=new StreamReader(stateEntry.Open())){var s=Data.Json.Deserialize<State>(r.ReadToEnd());Data.Validate(s);V3.Migrate(s);Data.Validate(s);return s;}
   }
  }
  public void Import(string path)
